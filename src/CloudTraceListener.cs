@@ -114,9 +114,8 @@ namespace CloudTrace
                 }
                 else
                 {
-                    // The connection string name is read only from the config attribute, never
-                    // from initializeData. When it is set, account and accessKey are ignored.
-                    string connectionStringSettingName = Attributes[SupportedAttributes.connectionStringName.ToString()];
+                    // When the connection string name is set, account and accessKey are ignored.
+                    string connectionStringSettingName = Attributes[SupportedAttributes.connectionStringName.ToString()] ?? settings[SupportedAttributes.connectionStringName.ToString()];
                     if (string.IsNullOrEmpty(connectionStringSettingName))
                     {
                         string accountName = Attributes[SupportedAttributes.account.ToString()] ?? settings[SupportedAttributes.account.ToString()];

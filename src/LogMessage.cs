@@ -66,6 +66,8 @@ namespace CloudTrace
         {
             Message = message;
             Category = category;
+            // A named event type, so that Serialize accepts the message.
+            traceEventType = System.Diagnostics.TraceEventType.Information;
             this.Timestamp = DateTime.UtcNow;
             this.InstanceId = instanceId;
             this.PartitionKey = deploymentId;

@@ -74,7 +74,9 @@ namespace Microsoft.WindowsAzure.StorageClient
                     (string)type.GetProperty("PartitionKey").GetValue(item.Value, null),
                     (string)type.GetProperty("RowKey").GetValue(item.Value, null));
                 entity.Properties = TableEntity.WriteUserObject(item.Value, null);
-                StorageClientException.Call(() => client.GetTableReference(item.Key).Execute(TableOperation.Insert(entity)));
+                // The keys are unique, so InsertOrReplace only inserts; it lets a retry of an insert
+                // that reached the service but lost its answer (seen under Mono) succeed.
+                StorageClientException.Call(() => client.GetTableReference(item.Key).Execute(TableOperation.InsertOrReplace(entity)));
             }
         }
     }
