@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Installs what is missing (Mono from Debian's packages, Azurite from npm), starts Azurite on
-# 127.0.0.1 with its default ports and a temporary data folder, builds and runs the tests, and
+# 127.0.0.1 with its default ports and a temporary data folder, builds and runs the tests
+# ("run.sh test") or the example with the given messages ("run.sh example hello world"), and
 # stops Azurite again.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -18,4 +19,12 @@ trap 'kill $azurite_pid; wait $azurite_pid 2>/dev/null; rm -rf "$data"' EXIT
 for port in 10001 10002; do
     for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 1; done
 done
-dotnet test tests
+case "$1" in
+    test)
+        dotnet test tests
+        ;;
+    example)
+        dotnet build example -nologo >"$data/build.log" || { cat "$data/build.log"; exit 1; }
+        mono example/bin/Debug/net48/CloudTraceExample.exe "${@:2}"
+        ;;
+esac
