@@ -142,7 +142,7 @@ namespace CloudTrace
 
         /// <summary>
         /// Callback passed to every Begin* write. Each call balances the Interlocked.Increment made
-        /// after that write was started.
+        /// before that write was started.
         /// </summary>
         public void WriteCompleted(IAsyncResult asyncResult)
         {
@@ -204,9 +204,7 @@ namespace CloudTrace
 
         public override void WriteLine(object o, string category)
         {
-            // Goes through the base class, which turns the object into text and calls back into
-            // the virtual WriteLine overloads.
-            base.WriteLine(Convert.ToString(o), category);
+            WriteLine(Convert.ToString(o), category);
         }
 
         public override void WriteLine(string message, string category)

@@ -41,10 +41,10 @@ namespace CloudTrace
             if (async)
             {
                 AsyncCallback back = new AsyncCallback(WriteCompleted);
-                queue.BeginAddMessage(message, back, null);
-                // Counted after the write starts. WriteCompleted lowers the count, and Flush waits
+                // Counted before the write starts. WriteCompleted lowers the count, and Flush waits
                 // for it to reach zero.
                 Interlocked.Increment(ref asyncCounter);
+                queue.BeginAddMessage(message, back, null);
             }
             else
             {

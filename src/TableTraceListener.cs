@@ -8,7 +8,7 @@ namespace CloudTrace
 {
     public class TableTraceListener : CloudTraceListener
     {
-        private TableServiceContext table;
+        private CloudTableClient tableClient;
         private string tableName;
 
         public TableTraceListener(string initializeData) : base(initializeData)
@@ -16,20 +16,21 @@ namespace CloudTrace
 
         protected override void SaveMessage(LogMessage logMessage)
         {
-            if (null == table) InitializeService();
+            if (null == tableClient) InitializeService();
 
             logMessage.SetProperties();
-            // Each call adds one entity to the shared context and then saves every pending change
-            // in it.
+            // Each call adds its entity to a context of its own, so saves still running share no
+            // state and saved entities are not kept.
+            TableServiceContext table = tableClient.GetDataServiceContext();
             table.AddObject(tableName, logMessage);
 
             if (async)
             {
                 AsyncCallback back = new AsyncCallback(WriteCompleted);
-                // Counted after the save starts. WriteCompleted lowers the count, and Flush waits
+                // Counted before the save starts. WriteCompleted lowers the count, and Flush waits
                 // for it to reach zero.
-                table.BeginSaveChangesWithRetries(back, null);
                 Interlocked.Increment(ref asyncCounter);
+                table.BeginSaveChangesWithRetries(back, null);
             }
             else
             {
@@ -48,11 +49,9 @@ namespace CloudTrace
                 settings[SupportedAttributes.tableName.ToString()] ?? "TableTraceListener";
 
             // Gets a client that can create services and create the target table if it doesn't exist.
-            CloudTableClient tableClient = storageAccount.CreateCloudTableClient();
+            tableClient = storageAccount.CreateCloudTableClient();
             // The table must exist before the first save; this runs once, on the first message.
             tableClient.CreateTableIfNotExist(tableName);
-
-            table = tableClient.GetDataServiceContext();
         }
     } // class
 } // namespace

@@ -26,6 +26,7 @@ namespace CloudTrace.Tests
             reader.MaxBatchSize = 2;
             // Batches come back newest first.
             Assert.Equal(new[] { "d", "c" }, reader.GetLogMessages().Select(m => m.Message));
+            Assert.Equal(2, reader.MessageCount);
             Assert.EndsWith(": e", reader.GetPlainTextMessages(false).Single());
             Assert.Null(reader.GetPlainTextMessage());
         }

@@ -200,10 +200,9 @@ namespace CloudTrace.Reader
                 {
                     foreach (CloudQueueMessage message in messages)
                     {
-                        // Deletes are started without a callback and are not awaited, so the batch
-                        // is returned before deletion finishes and their outcome is not observed
-                        // here.
-                        queue.BeginDeleteMessage(message, null, null);
+                        // Each delete finishes before the batch is returned, and its errors are
+                        // handled below.
+                        queue.DeleteMessage(message);
                     }
                 }
             }
@@ -232,8 +231,7 @@ namespace CloudTrace.Reader
         public int MaxBatchSize
         {
             get { return maxMessages; }
-            // InitializeService resets this to 32 on the first read, so a value set before then is
-            // overwritten. The service accepts 1 to 32.
+            // The default is 32. The service accepts 1 to 32.
             set { maxMessages = value; }
         }
 
@@ -279,8 +277,6 @@ namespace CloudTrace.Reader
             usePlaintext = bool.Parse(RoleEnvironment.IsAvailable ?
                 RoleEnvironment.GetConfigurationSettingValue(SupportedAttributes.usePlainText.ToString()) :
                 ConfigurationManager.AppSettings[SupportedAttributes.usePlainText.ToString()] ?? false.ToString());
-            // Default for batch size / maximum number of messages to read
-            maxMessages = 32;
         }
     }
 }

@@ -52,15 +52,18 @@ namespace Microsoft.WindowsAzure.StorageClient
 
         public void DeleteMessage(CloudQueueMessage message)
         {
-            StorageClientException.Call(() => queue.DeleteMessage(message.Message));
-        }
-
-        /// <summary>
-        /// Deletes the message in the background, then calls the callback, which may be null.
-        /// </summary>
-        public IAsyncResult BeginDeleteMessage(CloudQueueMessage message, AsyncCallback callback, object state)
-        {
-            return queue.BeginDeleteMessage(message.Message, callback, state);
+            Storage.OperationContext context = new Storage.OperationContext();
+            try
+            {
+                StorageClientException.Call(() => queue.DeleteMessage(message.Message, null, context));
+            }
+            catch (StorageClientException e) when (e.ExtendedErrorInformation?.ErrorCode == StorageErrorCodeStrings.MessageNotFound &&
+                context.RequestResults.First().HttpStatusCode == 0)
+            {
+                // Under Mono a request to a local service now and then fails with "Error writing
+                // headers" after the service has run it. The retry then finds no message, because
+                // that first try deleted it.
+            }
         }
 
         public int RetrieveApproximateMessageCount()
