@@ -14,12 +14,12 @@ namespace CloudTrace
             StringDictionary attributes = new StringDictionary();
             foreach (string s in initializeData.Split(',', ';'))
             {
-                string[] strArray;
-                if ((strArray = s.Split(new[] { '=' }, 2)).Length != 2)
+                string[] pair = s.Split(new[] { '=' }, 2);
+                if (pair.Length != 2)
                 {
                     continue;
                 }
-                attributes.Add(strArray[0], strArray[1]);
+                attributes.Add(pair[0], pair[1]);
             }
             return attributes;
         }
