@@ -40,11 +40,10 @@ namespace CloudTrace
             }
             if (async)
             {
-                AsyncCallback back = new AsyncCallback(WriteCompleted);
                 // Counted before the write starts. WriteCompleted lowers the count, and Flush waits
                 // for it to reach zero.
                 Interlocked.Increment(ref asyncCounter);
-                queue.BeginAddMessage(message, back, null);
+                queue.BeginAddMessage(message, WriteCompleted, null);
             }
             else
             {

@@ -26,11 +26,10 @@ namespace CloudTrace
 
             if (async)
             {
-                AsyncCallback back = new AsyncCallback(WriteCompleted);
                 // Counted before the save starts. WriteCompleted lowers the count, and Flush waits
                 // for it to reach zero.
                 Interlocked.Increment(ref asyncCounter);
-                table.BeginSaveChangesWithRetries(back, null);
+                table.BeginSaveChangesWithRetries(WriteCompleted, null);
             }
             else
             {
