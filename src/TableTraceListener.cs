@@ -21,19 +21,19 @@ namespace CloudTrace
             logMessage.SetProperties();
             // Each call adds its entity to a context of its own, so saves still running share no
             // state and saved entities are not kept.
-            TableServiceContext table = tableClient.GetDataServiceContext();
-            table.AddObject(tableName, logMessage);
+            TableServiceContext context = tableClient.GetDataServiceContext();
+            context.AddObject(tableName, logMessage);
 
             if (async)
             {
                 // Counted before the save starts. WriteCompleted lowers the count, and Flush waits
                 // for it to reach zero.
                 Interlocked.Increment(ref asyncCounter);
-                table.BeginSaveChangesWithRetries(WriteCompleted, null);
+                context.BeginSaveChangesWithRetries(WriteCompleted, null);
             }
             else
             {
-                table.SaveChangesWithRetries();
+                context.SaveChangesWithRetries();
             }
         }
 
