@@ -93,10 +93,9 @@ namespace CloudTrace.Reader
                 }
                 catch (Exception e)
                 {
-                    Type thisType = this.GetType();
                     // Every failure is rethrown as ApplicationException carrying the original
                     // message text only; the original exception is not attached.
-                    throw new ApplicationException(thisType.FullName + ".ctor: Not able to read storage account setting or open the storage - " + e.Message);
+                    throw new ApplicationException(GetType().FullName + ".ctor: Not able to read storage account setting or open the storage - " + e.Message);
                 }
                 // Initialization is complete - now subclass can specify table or queue
                 initialized = true;
