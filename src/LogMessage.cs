@@ -14,7 +14,7 @@ namespace CloudTrace
     /// Defines the one log message.
     /// </summary>
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey(new string[] { "PartitionKey", "RowKey" })]
+    [System.Data.Services.Common.DataServiceKey("PartitionKey", "RowKey")]
     [System.CLSCompliant(false)]
     public class LogMessage
     {
@@ -360,9 +360,7 @@ namespace CloudTrace
                 // Throws if the buffer does not hold a serialized LogMessage. On the returned
                 // object the options are None and the cache is null, so ToString prints only the
                 // header and message.
-                object obj = serializer.ReadObject(ms);
-
-                return (LogMessage)obj;
+                return (LogMessage)serializer.ReadObject(ms);
             }
         }
     }
